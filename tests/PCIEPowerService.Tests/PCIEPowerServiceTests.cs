@@ -12,9 +12,9 @@ namespace PCIEPowerService.Tests
     {
         private readonly string _log = Path.GetTempFileName();
 
-        private PCIEPowerService Start(string serial)
+        private PCIEPowerService Start(string serial, string model = "BOARD1")
         {
-            Environment.SetEnvironmentVariable("MXPCIE_MODEL", "BOARD1");
+            Environment.SetEnvironmentVariable("MXPCIE_MODEL", model);
             Environment.SetEnvironmentVariable("MXPCIE_SERIAL", serial);
             Environment.SetEnvironmentVariable("MXPCIE_LOG", _log);
             var service = new PCIEPowerService();
@@ -47,6 +47,13 @@ namespace PCIEPowerService.Tests
         {
             Start(serial);
             Assert.Equal(Slots(count, "on"), TakeLog());
+        }
+
+        [Fact]
+        public void StartWithoutAModelPowersNoSlotOn()
+        {
+            Record.Exception(() => Start("SN1001", null));
+            Assert.Empty(TakeLog());
         }
 
         [Fact]
