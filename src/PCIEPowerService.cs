@@ -68,7 +68,14 @@ namespace PCIEPowerService
 
             using (ServiceController s = new ServiceController(this.ServiceName))
             {
-                s.Stop();
+                try
+                {
+                    s.Stop();
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex.Message);
+                }
             }
             base.OnShutdown();
         }
@@ -137,9 +144,8 @@ namespace PCIEPowerService
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
-
-            return string.Empty;
         }
     }
 }

@@ -75,8 +75,7 @@ namespace PCIEPowerService.Tests
         {
             var service = Start("SN1001");
             TakeLog();
-            // The stop request that follows throws where no service manager stands behind ServiceController.
-            Record.Exception(() => Call(service, "OnShutdown"));
+            Call(service, "OnShutdown");
             Assert.Equal(Slots(4, "off"), TakeLog());
         }
     }
