@@ -116,7 +116,7 @@ namespace PCIEPowerService
             try
             {
                 // Wait rethrows any failure wrapped in an AggregateException, which the catch
-                // below absorbs, leaving both fields empty.
+                // below prints and rethrows.
                 Task.Run(() => { MxpcieLibrary.GetModelInfo(modelname, serialnum); }).Wait();
 
                 _model.modelName = modelname.ToString();
@@ -125,6 +125,7 @@ namespace PCIEPowerService
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
 
